@@ -1,6 +1,5 @@
 namespace VallaZa.Wpf.Crm2011RoleManager.Commands
 {
-    using Fluent;
     using VallaZa.Wpf.Crm2011RoleManager.ViewModels;
 
     /// <summary>

@@ -9,7 +9,6 @@ using System.Linq;
 using System.Windows.Data;
 using System.ComponentModel;
 using VallaZa.Wpf.Crm2011RoleManager.Models;
-using VallaZa.Wpf.Crm2011RoleManager.Controllers;
 using System.Windows;
 
 namespace VallaZa.Wpf.Crm2011RoleManager.Documents
@@ -382,6 +381,61 @@ namespace VallaZa.Wpf.Crm2011RoleManager.Documents
                 return r;
             }
             return null;
+        }
+
+        /// <summary>
+        /// Builds a line for each entity that defines privileges and one for each other privilege,
+        /// holding the depths that the role's privileges give.
+        /// </summary>
+        protected Results CreateLines(RetrieveRolePrivilegesRoleResponse rolepriv)
+        {
+            // Entity perms
+            var entities = new List<EntityPermissionLine>();
+            // Only entities that define at least one privilege get a row in the grid.
+            foreach (var f in ViewModel.Instance.Metadata.EntityMetadata.Where(f => f.Privileges.Length > 0))
+            {
+                var line = new EntityPermissionLine();
+                // A missing custom flag is treated as not custom.
+                line.IsCustom = f.IsCustomEntity.GetValueOrDefault(false);
+                line.LogicalName = f.LogicalName;
+                // The display name stays unset when no localized label exists for the user.
+                if (f.DisplayName != null
+                    && f.DisplayName.UserLocalizedLabel != null)
+                {
+                    line.DisplayName = f.DisplayName.UserLocalizedLabel.Label;
+                }
+
+                entities.Add(line);
+
+                // The cells take the role's depths; without a role (null), they start with no depth
+                // selected.
+                line.Create = InitCell(PrivilegeType.Create, f.Privileges, rolepriv);
+                line.Read = InitCell(PrivilegeType.Read, f.Privileges, rolepriv);
+                line.Write = InitCell(PrivilegeType.Write, f.Privileges, rolepriv);
+                line.Delete = InitCell(PrivilegeType.Delete, f.Privileges, rolepriv);
+                line.Append = InitCell(PrivilegeType.Append, f.Privileges, rolepriv);
+                line.AppendTo = InitCell(PrivilegeType.AppendTo, f.Privileges, rolepriv);
+                line.Assign = InitCell(PrivilegeType.Assign, f.Privileges, rolepriv);
+                line.Share = InitCell(PrivilegeType.Share, f.Privileges, rolepriv);
+            }
+
+            var others = new List<OtherPermissionLine>();
+            foreach (var f in ViewModel.Instance.OtherPrivileges)
+            {
+                var line = new OtherPermissionLine(f);
+                if (rolepriv != null)
+                {
+                    var rprivilege = rolepriv.RolePrivileges.FirstOrDefault(p => p.PrivilegeId == f.Id);
+                    if (rprivilege != null)
+                    {
+                        line.Status = rprivilege.Depth;
+                    }
+                }
+
+                others.Add(line);
+            }
+
+            return new Results() { Entities = entities, Others = others };
         }
 
         void cell_PropertyChanged(object sender, PropertyChangedEventArgs e)

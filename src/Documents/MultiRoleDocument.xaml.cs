@@ -1,5 +1,6 @@
 using System.Windows;
 using VallaZa.Wpf.Crm2011RoleManager.Commands;
+using VallaZa.Wpf.Crm2011RoleManager.ViewModels;
 using System.Windows.Media;
 using System.ComponentModel;
 using VallaZa.MSCRM2011.General;
@@ -114,45 +115,9 @@ namespace VallaZa.Wpf.Crm2011RoleManager.Documents
             }
 
 
-            // Entity perms
-            var entities = new List<EntityPermissionLine>();
-            // Only entities that define at least one privilege get a row in the grid.
-            foreach (var f in ViewModel.Instance.Metadata.EntityMetadata.Where(f => f.Privileges.Length > 0))
-            {
-                var line = new EntityPermissionLine();
-                // A missing custom flag is treated as not custom.
-                line.IsCustom = f.IsCustomEntity.GetValueOrDefault(false);
-                line.LogicalName = f.LogicalName;
-                // The display name stays unset when no localized label exists for the user.
-                if (f.DisplayName != null
-                    && f.DisplayName.UserLocalizedLabel != null)
-                {
-                    line.DisplayName = f.DisplayName.UserLocalizedLabel.Label;
-                }
-
-                entities.Add(line);
-
-                // The cells are built without a role (null), so they start with no depth selected.
-                line.Create = InitCell(PrivilegeType.Create, f.Privileges, null);
-                line.Read = InitCell(PrivilegeType.Read, f.Privileges, null);
-                line.Write = InitCell(PrivilegeType.Write, f.Privileges, null);
-                line.Delete = InitCell(PrivilegeType.Delete, f.Privileges, null);
-                line.Append = InitCell(PrivilegeType.Append, f.Privileges, null);
-                line.AppendTo = InitCell(PrivilegeType.AppendTo, f.Privileges, null);
-                line.Assign = InitCell(PrivilegeType.Assign, f.Privileges, null);
-                line.Share = InitCell(PrivilegeType.Share, f.Privileges, null);
-            }
-
-            var others = new List<OtherPermissionLine>();
-            foreach (var f in ViewModel.Instance.OtherPrivileges)
-            {
-                var line = new OtherPermissionLine(f);
-
-                others.Add(line);
-            }
-
-            this.Others = others;
-            this.Entities = entities;
+            var lines = CreateLines(null);
+            this.Others = lines.Others;
+            this.Entities = lines.Entities;
 
             this.Status = "Permissions Loaded";
         }
