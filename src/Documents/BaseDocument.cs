@@ -431,6 +431,8 @@ namespace VallaZa.Wpf.Crm2011RoleManager.Documents
                         line.Status = rprivilege.Depth;
                     }
                 }
+                // As for the cells, only edits after the load mark the document changed.
+                line.PropertyChanged += new PropertyChangedEventHandler(cell_PropertyChanged);
 
                 others.Add(line);
             }
