@@ -264,6 +264,7 @@ namespace Microsoft.Xrm.Client.Services
 
         public void ReplaceRolePrivileges(Guid roleId, RolePrivilege[] privileges)
         {
+            // An unknown role throws here.
             RolePrivileges(roleId);
             _rolePrivileges[roleId] = privileges.Select(f => new RolePrivilege(f.Depth, f.PrivilegeId, f.BusinessUnitId)).ToList();
         }
