@@ -42,6 +42,11 @@ namespace VallaZa.Wpf.Crm2011RoleManager.Commands
 						connectionStringBuilder = new ConnectionStringBuilder();
 					}
 				}
+				else
+				{
+					// A text parameter asks for an empty dialog.
+					connectionStringBuilder = new ConnectionStringBuilder();
+				}
 
 				connectionStringBuilder.Owner = ApplicationData.Instance.MainWindow;
 
