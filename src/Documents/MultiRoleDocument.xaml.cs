@@ -159,6 +159,10 @@ namespace VallaZa.Wpf.Crm2011RoleManager.Documents
                     tuple.Item1.Privileges.Add(p);
                 }
             }
+            else
+            {
+                Status = "Permissions Loading Failed";
+            }
 
             // Busy clears only when every role has reported, whether its load succeeded or failed.
             if (permissionsLoaded == Roles.Count)
@@ -169,7 +173,11 @@ namespace VallaZa.Wpf.Crm2011RoleManager.Documents
         #endregion
 
         #region Save Events
-        bool ISave.ReadOnly { get { return false; } }
+        /// <summary>
+        /// Add mode merges against each role's current privileges, so it cannot save until all of
+        /// them have loaded.
+        /// </summary>
+        bool ISave.ReadOnly { get { return Type == BulkType.Add && Roles.Any(f => f.Privileges == null); } }
 
         async void ISave.Execute()
         {
@@ -177,8 +185,8 @@ namespace VallaZa.Wpf.Crm2011RoleManager.Documents
             var connection = CrmConnection.Parse(ViewModel.Instance.ConnectionString);
             var crm = new OrganizationService(connection);
 
-            // One request is sent per role. The status shown after the loop reflects only the last
-            // role processed.
+            // One request is sent per role. Once a role fails, the status stays Save Failed.
+            var failed = false;
             foreach (var role in Roles)
             {
                 var _roles = new List<RolePrivilege>();
@@ -197,6 +205,11 @@ namespace VallaZa.Wpf.Crm2011RoleManager.Documents
                             var rp = new RolePrivilege((PrivilegeDepth)r, l.Privilege.Id, role.BusinessUnitId);
                             _roles.Add(rp);
                         }
+                    }
+                    else if (l.Status != null)
+                    {
+                        // Replace mode sends the chosen depth as it is.
+                        _roles.Add(new RolePrivilege(l.Status.Value, l.Privilege.Id, role.BusinessUnitId));
                     }
                 }
 
@@ -221,6 +234,10 @@ namespace VallaZa.Wpf.Crm2011RoleManager.Documents
                             _roles.AddNotNull(rp);
                         }
                     }
+                    else
+                    {
+                        _roles.AddNotNull(RolePrivilegeFromCell(role, l));
+                    }
                 }
 
                 // Failures are caught per role, so one rejected role does not stop the remaining
@@ -235,11 +252,15 @@ namespace VallaZa.Wpf.Crm2011RoleManager.Documents
                             Privileges = _roles.ToArray()
                         });
 
-                    Status = "Save Complete";
-                    IsDirty = Visibility.Hidden;
+                    if (!failed)
+                    {
+                        Status = "Save Complete";
+                        IsDirty = Visibility.Hidden;
+                    }
                 }
                 catch
                 {
+                    failed = true;
                     Status = "Save Failed";
                 }
             }
