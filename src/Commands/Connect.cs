@@ -80,30 +80,30 @@ namespace VallaZa.Wpf.Crm2011RoleManager.Commands
 					await MetadataCache.LoadAllEntities(connection.OrganizationServiceUrl, crm);
 
 					ViewModel.Instance.Status = "Connecting... Loading Privilege Sets";
-					var privilegeSetResponse = (await crm.ExecuteAsync<Microsoft.Crm.Sdk.Messages.RetrievePrivilegeSetResponse>(new Microsoft.Crm.Sdk.Messages.RetrievePrivilegeSetRequest()));
+					var privilegeSetResponse = await crm.ExecuteAsync<Microsoft.Crm.Sdk.Messages.RetrievePrivilegeSetResponse>(new Microsoft.Crm.Sdk.Messages.RetrievePrivilegeSetRequest());
 					var ps = privilegeSetResponse.EntityCollection.Entities;
 					var privileges = ps.Select(f => new Privilege(f)).ToList();
 
 					ViewModel.Instance.Status = "Connecting... Loading Privileges";
                     // Loads only the privilege definitions of each entity, as if published, so
                     // unpublished changes are included.
-                    ViewModel.Instance.Metadata = (await crm.ExecuteAsync<Microsoft.Xrm.Sdk.Messages.RetrieveAllEntitiesResponse>(new Microsoft.Xrm.Sdk.Messages.RetrieveAllEntitiesRequest()
+                    ViewModel.Instance.Metadata = await crm.ExecuteAsync<Microsoft.Xrm.Sdk.Messages.RetrieveAllEntitiesResponse>(new Microsoft.Xrm.Sdk.Messages.RetrieveAllEntitiesRequest()
 					{
 						EntityFilters = Microsoft.Xrm.Sdk.Metadata.EntityFilters.Privileges,
 						RetrieveAsIfPublished = true
-					}));
+					});
 
-					var metadataPrivilegeIds = privileges.Select(f => f.Id).ToArray();
+					var privilegeSetIds = privileges.Select(f => f.Id).ToArray();
 
 					// Distinct, because several entities can report the same privilege id.
 					var entityMetadataPrivilegeIds = ViewModel.Instance.Metadata.EntityMetadata.SelectMany(f => f.Privileges).Select(f => f.PrivilegeId).Distinct().ToArray();
 					// Privileges from the privilege set that no entity reports.
-					var entityPrivilegeIds = metadataPrivilegeIds.Except(entityMetadataPrivilegeIds).ToArray();
+					var otherPrivilegeIds = privilegeSetIds.Except(entityMetadataPrivilegeIds).ToArray();
 
 					// Join keeps only privileges whose id appears in both sources, so ids with no
 					// matching Privilege are dropped.
 					ViewModel.Instance.EntityPrivileges = privileges.Join(entityMetadataPrivilegeIds, a => a.Id, b => b, (a, b) => a).ToList();
-					ViewModel.Instance.OtherPrivileges = privileges.Join(entityPrivilegeIds, a => a.Id, b => b, (a, b) => a).ToList();
+					ViewModel.Instance.OtherPrivileges = privileges.Join(otherPrivilegeIds, a => a.Id, b => b, (a, b) => a).ToList();
 					// Set last, so Connection is never set while the privilege lists are
 					// incomplete.
 					ViewModel.Instance.Connection = connection;
@@ -133,8 +133,7 @@ namespace VallaZa.Wpf.Crm2011RoleManager.Commands
 				}
 				finally
 				{
-					// Runs on success, failure and cancellation-free errors alike so the UI never
-					// stays busy.
+					// Runs on success and failure alike so the UI never stays busy.
 					ViewModel.Instance.IsBusy = false;
 					ViewModel.Instance.RefreshCommands();
 				}
