@@ -65,7 +65,7 @@ namespace VallaZa.Wpf.Crm2011RoleManager.Documents
         }
 
         /// <summary>
-        /// Does the save application receive the role list on construction
+        /// This document receives its role list on construction
         /// </summary>
         public override bool HasRoleList
         {
@@ -189,7 +189,7 @@ namespace VallaZa.Wpf.Crm2011RoleManager.Documents
             var failed = false;
             foreach (var role in Roles)
             {
-                var _roles = new List<RolePrivilege>();
+                var rolePrivileges = new List<RolePrivilege>();
 
                 foreach (var l in Others)
                 {
@@ -198,18 +198,18 @@ namespace VallaZa.Wpf.Crm2011RoleManager.Documents
                         var privilege = role.Privileges.FirstOrDefault(f => l.Privilege.Id == f.PrivilegeId);
                         // The result is the higher of the role's current depth and the chosen
                         // depth. When it is null, the privilege is left out of the request.
-                        var r = ApplicationData.Instance.Max(privilege == null ? (PrivilegeDepth?)null : privilege.Depth, l == null ? (PrivilegeDepth?)null : l.Status);
+                        var r = ApplicationData.Instance.Max(privilege == null ? (PrivilegeDepth?)null : privilege.Depth, l.Status);
 
                         if (r != null)
                         {
                             var rp = new RolePrivilege((PrivilegeDepth)r, l.Privilege.Id, role.BusinessUnitId);
-                            _roles.Add(rp);
+                            rolePrivileges.Add(rp);
                         }
                     }
                     else if (l.Status != null)
                     {
                         // Replace mode sends the chosen depth as it is.
-                        _roles.Add(new RolePrivilege(l.Status.Value, l.Privilege.Id, role.BusinessUnitId));
+                        rolePrivileges.Add(new RolePrivilege(l.Status.Value, l.Privilege.Id, role.BusinessUnitId));
                     }
                 }
 
@@ -221,7 +221,7 @@ namespace VallaZa.Wpf.Crm2011RoleManager.Documents
                         var privilege = role.Privileges.FirstOrDefault(f => l.Metadata.PrivilegeId == f.PrivilegeId);
                         // This is the same merge as for the other permissions. For example, an
                         // existing depth and no chosen status keep the existing depth.
-                        var max = ApplicationData.Instance.Max(privilege == null ? (PrivilegeDepth?)null : privilege.Depth, l == null ? (PrivilegeDepth?)null : l.Status);
+                        var max = ApplicationData.Instance.Max(privilege == null ? (PrivilegeDepth?)null : privilege.Depth, l.Status);
                         if (max != null)
                         {
                             var rp = new RolePrivilege
@@ -231,12 +231,12 @@ namespace VallaZa.Wpf.Crm2011RoleManager.Documents
                                 BusinessUnitId = role.BusinessUnitId
                             };
 
-                            _roles.AddNotNull(rp);
+                            rolePrivileges.AddNotNull(rp);
                         }
                     }
                     else
                     {
-                        _roles.AddNotNull(RolePrivilegeFromCell(role, l));
+                        rolePrivileges.AddNotNull(RolePrivilegeFromCell(role, l));
                     }
                 }
 
@@ -249,7 +249,7 @@ namespace VallaZa.Wpf.Crm2011RoleManager.Documents
                     await crm.ExecuteAsync<ReplacePrivilegesRoleResponse>(new ReplacePrivilegesRoleRequest
                         {
                             RoleId = role.Id,
-                            Privileges = _roles.ToArray()
+                            Privileges = rolePrivileges.ToArray()
                         });
 
                     if (!failed)
