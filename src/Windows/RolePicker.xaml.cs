@@ -70,9 +70,7 @@ namespace VallaZa.Wpf.Crm2011RoleManager.Windows
 			// Only customizable roles are listed.
 			qe.Criteria.AddCondition("iscustomizable", Microsoft.Xrm.Sdk.Query.ConditionOperator.Equal, true);
 
-			var roles = crm.Execute<Microsoft.Xrm.Sdk.Messages.RetrieveMultipleResponse>(new Microsoft.Xrm.Sdk.Messages.RetrieveMultipleRequest() { Query = qe });
-
-			e.Result = roles;
+			e.Result = crm.Execute<Microsoft.Xrm.Sdk.Messages.RetrieveMultipleResponse>(new Microsoft.Xrm.Sdk.Messages.RetrieveMultipleRequest() { Query = qe });
 		}
 
 		void bg_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
@@ -116,7 +114,7 @@ namespace VallaZa.Wpf.Crm2011RoleManager.Windows
 			if (lbRoles.SelectedItem != null)
 			{
 				// All selected roles, not just the focused one, are handed back via DataContext.
-				this.DataContext = (lbRoles.SelectedItems).Cast<Role>().ToList();
+				this.DataContext = lbRoles.SelectedItems.Cast<Role>().ToList();
 
 				DialogResult = true;
 			}

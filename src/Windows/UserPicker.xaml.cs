@@ -24,7 +24,7 @@ namespace VallaZa.Wpf.Crm2011RoleManager.Windows
     {
         public static void Open()
         {
-            new UserPicker() { Owner = (System.Windows.Window)ApplicationData.Instance.MainWindow }.ShowDialog();
+            new UserPicker() { Owner = ApplicationData.Instance.MainWindow }.ShowDialog();
         }
 
         #region Constructor
@@ -56,7 +56,7 @@ namespace VallaZa.Wpf.Crm2011RoleManager.Windows
         private void TextBox_KeyUp(object sender, KeyEventArgs e)
         {
             TextBox tb = sender as TextBox;
-            if (e.Key == Key.Return || e.Key == Key.Return)
+            if (e.Key == Key.Return)
             {
                 // The box stays disabled and the busy adorner shown until the worker completes, so
                 // a second Enter cannot start an overlapping search.
@@ -88,16 +88,14 @@ namespace VallaZa.Wpf.Crm2011RoleManager.Windows
             // instead of touching UI objects; any failure surfaces as e.Error in the completed
             // handler.
             OrganizationService os = new OrganizationService(CrmConnection.Parse(ViewModel.Instance.ConnectionString));
-            QueryExpression qe;
 
             // Only fullname and systemuserid are fetched; the list shows fullname and keeps the
             // record id as the value handed to the analysis document.
-            qe = new QueryExpression("systemuser") { ColumnSet = new ColumnSet("fullname", "systemuserid") };
+            QueryExpression qe = new QueryExpression("systemuser") { ColumnSet = new ColumnSet("fullname", "systemuserid") };
             qe.Criteria.AddCondition("fullname", ConditionOperator.Like, e.Argument.ToString());
             qe.AddOrder("fullname", OrderType.Ascending);
 
-            RetrieveMultipleResponse rmr = os.Execute<RetrieveMultipleResponse>(new RetrieveMultipleRequest() { Query = qe });
-            e.Result = rmr;
+            e.Result = os.Execute<RetrieveMultipleResponse>(new RetrieveMultipleRequest() { Query = qe });
         }
 
         /// <summary>
@@ -124,7 +122,7 @@ namespace VallaZa.Wpf.Crm2011RoleManager.Windows
             }
             else
             {
-                ErrorDialog.Open((System.Windows.Window)ApplicationData.Instance.MainWindow, new ErrorReportData("User Loading Failed", e.Error), true);
+                ErrorDialog.Open(ApplicationData.Instance.MainWindow, new ErrorReportData("User Loading Failed", e.Error), true);
             }
         }
 
