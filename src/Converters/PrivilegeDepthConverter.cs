@@ -58,7 +58,7 @@ namespace VallaZa.Wpf.Crm2011RoleManager.Converters
 			{
 				return @"/MSCRMRoleManager;component/Resources/Organization.png";
 			}
-			// Only a defined-less value lands here, returning no path rather than the "none" icon.
+			// Only an undefined value lands here, returning no path rather than the "none" icon.
 			return null;
 		}
 
